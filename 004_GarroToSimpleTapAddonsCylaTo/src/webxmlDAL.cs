@@ -1,0 +1,53 @@
+/*
+ * Downloads a document over HTTP and parses it as XML, returning null instead of throwing when
+ * anything fails. GetXML reads the whole response into memory before it parses anything.
+ */
+using System.Text;
+using System.Xml;
+using System.Net;
+using System.IO;
+using System.Threading;
+
+namespace GarroTo.SimpleTapAddons.CylaTo
+{
+    public static class webxmlDAL
+    {
+        public static XmlDocument GetXML(string url, int timeoutSeconds = 10)
+        {
+            XmlDocument doc = null;
+            try
+            {
+                HttpWebRequest req = WebRequest.Create(url) as HttpWebRequest;
+                // Both timeouts are in milliseconds, so the default of 10 seconds becomes 10000.
+                // ReadWriteTimeout limits each read of the response stream below.
+                req.Timeout = timeoutSeconds * 1000; //miliseconds
+                req.ReadWriteTimeout = timeoutSeconds * 1000; //miliseconds
+                HttpWebResponse response = req.GetResponse() as HttpWebResponse;
+                Stream responseStream = response.GetResponseStream();
+                StringBuilder stringBuilder = new StringBuilder();
+                byte[] buffer = new byte[8192];
+                string tempString = null;
+                int count = 0;
+                do
+                {
+                    count = responseStream.Read(buffer, 0, buffer.Length);
+                    if (count > 0)
+                    {
+                        tempString = Encoding.UTF8.GetString(buffer, 0, count);
+                        stringBuilder.Append(tempString);
+                    }
+                }
+                while (count > 0);
+                doc = new XmlDocument();
+                doc.LoadXml(stringBuilder.ToString());
+            }
+            catch
+            {
+                // Any failure ends here: a bad URL, a timeout, an HTTP error or malformed XML.
+                // Callers must check the result for null.
+                doc = null;
+            }
+            return doc;
+        }
+    }
+}
