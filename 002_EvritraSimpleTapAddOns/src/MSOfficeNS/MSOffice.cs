@@ -10,7 +10,7 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
-using Evritra.TELREVEX.Core.Logging;
+using Evritra.TVT.Core.Logging;
 using Evritra.SimpleTap.AddOns;
 
 namespace Evritra.SimpleTapAddOns.MSOfficeNS

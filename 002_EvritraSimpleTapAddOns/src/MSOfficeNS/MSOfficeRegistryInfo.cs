@@ -17,7 +17,7 @@ using System.Linq;
 using Microsoft.Win32;
 using System.Text.RegularExpressions;
 using System.Text;
-using Evritra.TELREVEX.Core.Logging;
+using Evritra.TVT.Core.Logging;
 
 
 namespace Evritra.SimpleTapAddOns.MSOfficeNS
