@@ -10,6 +10,7 @@ using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 using Evritra.SimpleTap.AddOns;
+using Evritra.SimpleTapAddOns.MessageCenterPlus;
 using Evritra.SimpleTapAddOns.MSOfficeNS;
 
 namespace SimpleTapHost
@@ -49,6 +50,13 @@ namespace SimpleTapHost
                 "word_label", "Word", "powerpoint_label", "PowerPoint", "outlook_label", "Outlook",
                 "excel_label", "Excel", "onenote_label", "OneNote", "access_label", "Access",
                 "publisher_label", "Publisher"));
+            AddTile(new MessageCenterPlus_Impl(), "Messages", Table(
+                "ShowingText", "Showing", "Of", "of", "Previous", "Previous", "Next", "Next",
+                "Settings", "Settings", "NewMessageHeader", "New messages", "MCPHeader", "Message Center Plus",
+                "DismissText", "Dismiss:", "NoMessage", "There are no messages.",
+                "DismissBoxItems", "dismissone:This message,dismissall:All messages",
+                "HoverNewMessages", "new messages", "HoverTotalMessages", "messages in all",
+                "MCPLaunchPath", @"Software\Evritra\MessageCenterPlus", "MCPKey", "InstallDir"));
 
             IsVisibleChanged += (s, e) =>
             {
