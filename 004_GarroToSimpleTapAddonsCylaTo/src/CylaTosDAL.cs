@@ -273,7 +273,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
                     break;
 
                 case 1:
-                    windDirDesp = GlobalizationUtils.GetString ( "northeast" );
+                    windDirDesp = GlobalizationUtils.GetString ( "northnortheast" );
                     break;
 
                 case 2:

@@ -283,7 +283,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
             else
             {
                 lblTime.Content = textInfo.ToTitleCase(GlobalizationUtils.GetString("at")) + " --:--";
-                txtWind.Text = GlobalizationUtils.GetString("Wind") + ": - --";
+                txtWind.Text = GlobalizationUtils.GetString("Winds") + ": - --";
                 if (errorCount < 3)
                 {
                     lblCityName.Content = GlobalizationUtils.GetString("Loading");

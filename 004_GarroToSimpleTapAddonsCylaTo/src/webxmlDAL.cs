@@ -38,6 +38,8 @@ namespace GarroTo.SimpleTapAddons.CylaTo
                     }
                 }
                 while (count > 0);
+                // Closing the response frees its connection for the next request.
+                response.Close();
                 doc = new XmlDocument();
                 doc.LoadXml(stringBuilder.ToString());
             }

@@ -12,6 +12,7 @@ using System.Windows.Controls;
 using Evritra.SimpleTap.AddOns;
 using Evritra.SimpleTapAddOns.MessageCenterPlus;
 using Evritra.SimpleTapAddOns.MSOfficeNS;
+using GarroTo.SimpleTapAddons.CylaTo;
 
 namespace SimpleTapHost
 {
@@ -57,6 +58,7 @@ namespace SimpleTapHost
                 "DismissBoxItems", "dismissone:This message,dismissall:All messages",
                 "HoverNewMessages", "new messages", "HoverTotalMessages", "messages in all",
                 "MCPLaunchPath", @"Software\Evritra\MessageCenterPlus", "MCPKey", "InstallDir"));
+            AddTile(new DesktopUI(), "Weather", new StringDictionary());
 
             IsVisibleChanged += (s, e) =>
             {
