@@ -16,6 +16,7 @@ using System.Windows.Input;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using MediaSourcesTV;
+using Evritra.SimpleTapAddOns.MSOfficeNS;
 using System.Windows.Interop;
 using System.Globalization;
 
@@ -118,20 +119,20 @@ namespace CoverListViewTV
             // The Settings subkey is read or created only when the parent add-on key already
             // exists. If the parent is missing, nothing is read or written and the field defaults
             // stay in use.
-            Boolean rootKeyExists = MediaSourcesTV.RegistryScanWrapper.OpenSubKey(MediaSourcesTV.RootKeys.HCU, path);
+            Boolean rootKeyExists = RegistryScanWrapper.OpenSubKey(RootKeys.HCU, path);
             if (rootKeyExists)
             {
-                MediaSourcesTV.RegistryScanWrapper.CloseSubKey();
+                RegistryScanWrapper.CloseSubKey();
                 path = path + @"\Settings";
-                rootKeyExists = MediaSourcesTV.RegistryScanWrapper.OpenSubKey(MediaSourcesTV.RootKeys.HCU, path);
+                rootKeyExists = RegistryScanWrapper.OpenSubKey(RootKeys.HCU, path);
                 if (rootKeyExists)
                 {
 
                     // GetData falls back to the given default when the value is absent.
-                    LastSortedDirection = MediaSourcesTV.RegistryScanWrapper.GetData("SortDirection", "Ascending").ToString();
-                    LastSortedColumn = MediaSourcesTV.RegistryScanWrapper.GetData("SortColumn", "Album").ToString();
+                    LastSortedDirection = RegistryScanWrapper.GetData("SortDirection", "Ascending").ToString();
+                    LastSortedColumn = RegistryScanWrapper.GetData("SortColumn", "Album").ToString();
 
-                    MediaSourcesTV.RegistryScanWrapper.CloseSubKey();
+                    RegistryScanWrapper.CloseSubKey();
                 }
                 else
                 {
@@ -149,20 +150,20 @@ namespace CoverListViewTV
             string path = @"Software\Evritra\SimpleTap\Add-ons\Evritra\EvritraTV";
 
 
-            Boolean rootKeyExists = MediaSourcesTV.RegistryScanWrapper.OpenSubKey(MediaSourcesTV.RootKeys.HCU, path);
+            Boolean rootKeyExists = RegistryScanWrapper.OpenSubKey(RootKeys.HCU, path);
             if (rootKeyExists)
             {
-                MediaSourcesTV.RegistryScanWrapper.CloseSubKey();
+                RegistryScanWrapper.CloseSubKey();
 
                 path = path + @"\Settings";
                 // CreateSubKey opens the key when it exists and creates it otherwise, so later
                 // writes also work on a first run.
-                rootKeyExists = MediaSourcesTV.RegistryScanWrapper.CreateSubKey(MediaSourcesTV.RootKeys.HCU, path);
+                rootKeyExists = RegistryScanWrapper.CreateSubKey(RootKeys.HCU, path);
                 if (rootKeyExists)
                 {
 
-                    MediaSourcesTV.RegistryScanWrapper.SetValue(ColumnName, ColValue, Microsoft.Win32.RegistryValueKind.String);
-                    MediaSourcesTV.RegistryScanWrapper.CloseSubKey();
+                    RegistryScanWrapper.SetValue(ColumnName, ColValue, Microsoft.Win32.RegistryValueKind.String);
+                    RegistryScanWrapper.CloseSubKey();
 
                 }
             }
@@ -176,18 +177,18 @@ namespace CoverListViewTV
             string path = @"Software\Evritra\SimpleTap\Add-ons\Evritra\EvritraTV";
 
 
-            Boolean rootKeyExists = MediaSourcesTV.RegistryScanWrapper.OpenSubKey(MediaSourcesTV.RootKeys.HCU, path);
+            Boolean rootKeyExists = RegistryScanWrapper.OpenSubKey(RootKeys.HCU, path);
             if (rootKeyExists)
             {
-                MediaSourcesTV.RegistryScanWrapper.CloseSubKey();
+                RegistryScanWrapper.CloseSubKey();
 
                 path = path + @"\Settings";
-                rootKeyExists = MediaSourcesTV.RegistryScanWrapper.CreateSubKey(MediaSourcesTV.RootKeys.HCU, path);
+                rootKeyExists = RegistryScanWrapper.CreateSubKey(RootKeys.HCU, path);
                 if (rootKeyExists)
                 {
 
-                    MediaSourcesTV.RegistryScanWrapper.SetValue(Direction, DirectionValue, Microsoft.Win32.RegistryValueKind.String);
-                    MediaSourcesTV.RegistryScanWrapper.CloseSubKey();
+                    RegistryScanWrapper.SetValue(Direction, DirectionValue, Microsoft.Win32.RegistryValueKind.String);
+                    RegistryScanWrapper.CloseSubKey();
 
                 }
             }
@@ -365,10 +366,10 @@ namespace CoverListViewTV
 
 
 
-            PlayAct = new BitmapImage(new Uri("pack://application:,,/CoverListViewTV;component/Resources/PlayAct.png"));
-            PlayHover = new BitmapImage(new Uri("pack://application:,,/CoverListViewTV;component/Resources/PlayRollo.png"));
-            PlayClicked = new BitmapImage(new Uri("pack://application:,,/CoverListViewTV;component/Resources/PlayClicked.png"));
-            PauseHover = new BitmapImage(new Uri("pack://application:,,/CoverListViewTV;component/Resources/PauseRollo.png"));
+            PlayAct = new BitmapImage(new Uri("pack://application:,,,/CoverListViewTV;component/Resources/PlayAct.png"));
+            PlayHover = new BitmapImage(new Uri("pack://application:,,,/CoverListViewTV;component/Resources/PlayRollo.png"));
+            PlayClicked = new BitmapImage(new Uri("pack://application:,,,/CoverListViewTV;component/Resources/PlayClicked.png"));
+            PauseHover = new BitmapImage(new Uri("pack://application:,,,/CoverListViewTV;component/Resources/PauseRollo.png"));
 
 
 
@@ -794,7 +795,7 @@ namespace CoverListViewTV
             {
                 ListViewItem item = ItemView.FindOwningListViewItem(e.OriginalSource);
                 if (item != null)
-                    ItemLaunched(this, new MediaEventArgs { Item = (MediaData)item.Content });
+                    ItemPauseLaunched(this, new MediaEventArgs { Item = (MediaData)item.Content });
             }
         }
 

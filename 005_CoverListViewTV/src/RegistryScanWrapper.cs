@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using System;
+using Evritra.SimpleTapAddOns.MSOfficeNS;
 
 namespace CoverListViewTV
 {

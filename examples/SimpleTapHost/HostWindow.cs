@@ -2,7 +2,7 @@
  * Example host. The tile launcher is not part of this project; this window does its part for the
  * tiles: it initializes each tile with its string table, shows the applicable ones, opens the
  * control a tile returns from ShowUI, calls HideUI when the tile raises ClosingUI, and
- * uninitializes the tiles on exit.
+ * uninitializes the tiles on exit. Beside it, it shows the media list control (MediaListWindow).
  */
 using System;
 using System.Collections.Generic;
@@ -68,6 +68,7 @@ namespace SimpleTapHost
                     handler(this, EventArgs.Empty);
                 }
             };
+            Loaded += (s, e) => new MediaListWindow { Owner = this }.Show();
             Closed += (s, e) => m_tiles.ForEach(tile => tile.Uninitialize());
         }
 
