@@ -79,6 +79,22 @@ namespace SimpleTap.Tests
         }
 
         [Fact]
+        public void ConnectionCheckAnswersWhetherTheHostNameResolves()
+        {
+            bool resolves;
+            try
+            {
+                resolves = System.Net.Dns.GetHostEntry("www.google.com").AddressList.Length > 0;
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                resolves = false;
+            }
+
+            Assert.Equal(resolves, InternetConnection.CheckConnection());
+        }
+
+        [Fact]
         public void NoInstallGivesFalseSoTheBuyPanelShows()
         {
             Assert.False(MSOfficeRegistryInfo.IsAppInstalled(Labels()));
