@@ -2,7 +2,7 @@
  * Example host. The tile launcher is not part of this project; this window does its part for the
  * tiles: it initializes each tile with its string table, shows the applicable ones, opens the
  * control a tile returns from ShowUI, calls HideUI when the tile raises ClosingUI, and
- * uninitializes the tiles on exit. Beside it, it shows the media list control (MediaListWindow).
+ * uninitializes the tiles it shows on exit. Beside it, it shows the media list control (MediaListWindow).
  */
 using System;
 using System.Collections.Generic;
@@ -85,11 +85,11 @@ namespace SimpleTapHost
         private void AddTile(IPluggableTile tile, string name, StringDictionary stringTable)
         {
             tile.Initialize(this, stringTable);
-            m_tiles.Add(tile);
             if (!tile.IsApplicable)
             {
                 return;
             }
+            m_tiles.Add(tile);
             tile.ClosingUI += OnClosingUI;
             Button button = new Button { Content = tile.TileContent ?? name, Width = 100, Height = 100, Margin = new Thickness(5) };
             button.Click += (s, e) => OpenTile(tile, button);
