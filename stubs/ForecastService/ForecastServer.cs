@@ -76,7 +76,14 @@ namespace ForecastService
                 }
                 using (client)
                 {
-                    Answer(client.GetStream());
+                    try
+                    {
+                        Answer(client.GetStream());
+                    }
+                    catch (IOException e)
+                    {
+                        Console.Error.WriteLine("Request failed, the client dropped its connection: {0}", e.Message);
+                    }
                 }
             }
         }
