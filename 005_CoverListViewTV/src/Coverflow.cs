@@ -68,8 +68,8 @@ namespace CoverListViewTV
         }
 
         /// <summary>
-        /// Puts the covers in listView.Items' order, gives each item its CoverFlowIndex and hides
-        /// the covers of items the list no longer shows.
+        /// Puts the covers in listView.Items' order, gives each item its CoverFlowIndex, hides the
+        /// covers of items the list no longer shows and centres the list's selected item when shown.
         /// </summary>
         public bool updateImageIndexes()
         {
@@ -93,7 +93,9 @@ namespace CoverListViewTV
             {
                 cover.Value.Visibility = shown.Contains(cover.Key) ? Visibility.Visible : Visibility.Collapsed;
             }
-            m_current = Math.Max(0, Math.Min(m_current, m_order.Count - 1));
+            MediaData selected = listView.SelectedItem as MediaData;
+            m_current = selected != null && shown.Contains(selected) ? selected.CoverFlowIndex
+                : Math.Max(0, Math.Min(m_current, m_order.Count - 1));
             Layout(false);
             return true;
         }
