@@ -13,6 +13,7 @@ namespace SimpleTap.Tests
     public class MSOfficeRegistryInfoTests : IDisposable
     {
         private const string Office = @"Software\Microsoft\Office";
+        private const string SoftGridVersion = @"Software\Microsoft\SoftGrid\90.5";
 
         public void Dispose()
         {
@@ -20,6 +21,7 @@ namespace SimpleTap.Tests
             {
                 Registry.LocalMachine.DeleteSubKeyTree(Office + @"\" + version, false);
             }
+            Registry.LocalMachine.DeleteSubKeyTree(SoftGridVersion, false);
         }
 
         private static void SetValue(string key, string name, string value)
@@ -76,6 +78,22 @@ namespace SimpleTap.Tests
             RegistryScanInfo word = Assert.Single(MSOfficeRegistryInfo.ScanInfoList);
             Assert.Equal(command, word.LaunchPath);
             Assert.Equal("Word Processor 91", word.DisplayName);
+        }
+
+        [Fact]
+        public void ClickToRunCommandWithoutASecondQuotedTokenIsStillListed()
+        {
+            SetValue(@"91.0\Common\InstallRoot\Virtual", "Present", "1");
+            SetValue(@"91.0\CVH\Click2runWord", "Word", "\"C:\\Office91\\WINWORD.EXE\"");
+            SetValue(@"91.0\CVH\Click2runWord", "", "Apps");
+            SetValue(@"91.0\CVH\Apps\Word91", "DisplayName", "Microsoft Word 91");
+            Registry.LocalMachine.CreateSubKey(SoftGridVersion).Close();
+
+            Assert.True(MSOfficeRegistryInfo.IsAppInstalled(Labels()));
+
+            RegistryScanInfo word = Assert.Single(MSOfficeRegistryInfo.ScanInfoList);
+            Assert.Equal("Word Processor 91", word.DisplayName);
+            Assert.Equal(string.Empty, word.IconPath);
         }
 
         [Fact]

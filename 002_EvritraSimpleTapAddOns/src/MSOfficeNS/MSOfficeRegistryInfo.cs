@@ -444,13 +444,14 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
                     string[] processedValues = rx.Matches(inputString).OfType<Match>().Select(m => m.Value.Trim(new char[] { '\"' })).ToArray();
 
                     // The icon comes from the SoftGrid branch of the same root. The lookup is
-                    // skipped when that key is missing or lists no numeric subkey.
+                    // skipped when that key is missing or lists no numeric subkey, or when the
+                    // command has no second quoted token.
                     returnVal = RegistryScanWrapper.OpenSubKey(RootKeys.HLM, m_microsoftRootKeyPath + softGridDirectory);
                     if (returnVal)
                     {
                         valueList = RegistryScanWrapper.GetSubKeyIntegerValues();
                     }
-                    if (valueList.Count() > 0)
+                    if (valueList.Count() > 0 && processedValues.Length > 1)
                     {
                         // The path is built from the first listed SoftGrid version and the second
                         // quoted token of the command. For example, 4.5 and Key give

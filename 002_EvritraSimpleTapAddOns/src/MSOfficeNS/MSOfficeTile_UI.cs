@@ -212,7 +212,7 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS {
                 case InstallTypes.CLICK_TO_RUN:
                     System.Drawing.Icon ico = System.Drawing.Icon.ExtractAssociatedIcon(iconPath);
                     if (ico != null) {
-                        Bitmap bitMap = System.Drawing.Icon.ExtractAssociatedIcon(iconPath).ToBitmap();
+                        Bitmap bitMap = ico.ToBitmap();
                         if (bitMap != null) {
                             iconStream = new MemoryStream();
                             bitMap.Save(iconStream, System.Drawing.Imaging.ImageFormat.Png);
@@ -229,9 +229,9 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS {
         /// <summary>
         /// For click-to-run installs, the path holds the program and its argument as quoted parts.
         /// For example, "a.exe" "b" gives FileName a.exe and Arguments "b" with its quotes put
-        /// back, so the path needs at least two quoted parts. Other install types start the path as
-        /// it is, with no arguments. Shell execution lets a URL or document path start as well as
-        /// an executable.
+        /// back; with one quoted part it starts without arguments, and with none it starts the
+        /// path as it is. Other install types start the path as it is, with no arguments. Shell
+        /// execution lets a URL or document path start as well as an executable.
         /// </summary>
         private void LaunchApp(string path) {
             string processPath = string.Empty;
@@ -242,10 +242,10 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS {
                     string pattern = "\".*?\"";
                     Regex regPaths = new Regex(pattern);
                     string text = path;
-                    processPath = regPaths.Matches(text).OfType<Match>().Select(m => m.Value.Trim('"')).ToArray()[0];
-                    arguments = regPaths.Matches(text).OfType<Match>().Select(m => m.Value.Trim('"')).ToArray()[1];
+                    processPath = regPaths.Matches(text).OfType<Match>().Select(m => m.Value.Trim('"')).DefaultIfEmpty(text).ToArray()[0];
+                    arguments = regPaths.Matches(text).OfType<Match>().Select(m => m.Value.Trim('"')).Skip(1).FirstOrDefault();
                     processLaunch.StartInfo.FileName = processPath; 
-                    processLaunch.StartInfo.Arguments = "\"" + arguments + "\"";
+                    processLaunch.StartInfo.Arguments = arguments == null ? string.Empty : "\"" + arguments + "\"";
                     processLaunch.StartInfo.UseShellExecute = true;
                     break;
                 default:
@@ -255,13 +255,7 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS {
                     break;
             }
             try {
-                bool process = processLaunch.Start();
-                // The Process object is released only after a successful start; closing it does
-                // not stop the started program.
-                if (process == true) {
-                    processLaunch.Close();
-                    processLaunch.Dispose();
-                }
+                processLaunch.Start();
             }
             catch (Win32Exception e) {
                 // Only this error code gets the localized text from the Browser lookup, which is
@@ -275,6 +269,12 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS {
             catch (Exception e) {
                 // Any other failure shows its own exception message in the same box.
                 MessageBox.Show(e.Message, msOffice, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            }
+            finally {
+                // The Process object is released however the start went; closing it does not
+                // stop the started program.
+                processLaunch.Close();
+                processLaunch.Dispose();
             }
         }
         

@@ -57,7 +57,7 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
                 // source.
                 CLog.writeException(uexception,openSubKey,e);
             }
-            return true;
+            return false;
         }
 
         public static void CloseSubKey()
