@@ -16,7 +16,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
             List<LocationEntity> cityList = new List<LocationEntity>();
             XmlDocument xmlDoc = null;
 
-            string locServiceUrl = urlPrefix + "city-find.asp?location=" + searchText;
+            string locServiceUrl = urlPrefix + "city-find.asp?location=" + Uri.EscapeDataString ( searchText );
             if ( langId != 1 )
                 locServiceUrl += ( "&langid=" + langId.ToString() );
 

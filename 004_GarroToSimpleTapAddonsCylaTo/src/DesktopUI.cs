@@ -326,6 +326,15 @@ public class DesktopUI : IPluggableTile
 
     public void Uninitialize()
     {
+        if (tileTimer != null)
+        {
+            tileTimer.Stop();
+        }
+        if (m_tileHost != null)
+        {
+            m_tileHost.MainWindowShown -= new EventHandler(host_MainWindowShown);
+            m_tileHost.MainWindowHidden -= new EventHandler(host_MainWindowHidden);
+        }
         if (wxThread != null)
         {
             if (wxThread.IsAlive)

@@ -1203,14 +1203,14 @@ namespace GarroTo.SimpleTapAddons.CylaTo
             {
                 laId = 1;
             }
-            settingsLocList = CylaTosDAL.SearchCity(citySearch, laId);
+            List<LocationEntity> searchLocList = CylaTosDAL.SearchCity(citySearch, laId);
             cbCityList.Visibility = Visibility.Hidden;
-            if (settingsLocList.Count > 0)
+            if (searchLocList.Count > 0)
             {
                 cbCityList.Items.Clear();
-                for (int i = 0; i < settingsLocList.Count && i < 10; i++)
+                for (int i = 0; i < searchLocList.Count && i < 10; i++)
                 {
-                    cbCityList.Items.Add(settingsLocList[i]);
+                    cbCityList.Items.Add(searchLocList[i]);
                 }
                 cbCityList.Visibility = Visibility.Visible;
                 if (cbCityList.Items.Count > 1)

@@ -337,11 +337,11 @@ namespace GarroTo.SimpleTapAddons.CylaTo
                     break;
 
                 case "sl":
-                    le.langId = 17;
+                    le.langId = 34;
                     break;
 
                 case "sk":
-                    le.langId = 34;
+                    le.langId = 17;
                     break;
 
                 case "sv":

@@ -224,6 +224,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
                 rl.countryCode = baseKey.GetValue("countryCode").ToString();
                 rl.countryName = baseKey.GetValue("countryName").ToString();
             }
+            baseKey.Close();
 
             return rl;
         }

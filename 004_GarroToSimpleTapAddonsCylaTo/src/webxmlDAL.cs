@@ -15,6 +15,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
         public static XmlDocument GetXML(string url, int timeoutSeconds = 10)
         {
             XmlDocument doc = null;
+            HttpWebResponse response = null;
             try
             {
                 HttpWebRequest req = WebRequest.Create(url) as HttpWebRequest;
@@ -22,10 +23,14 @@ namespace GarroTo.SimpleTapAddons.CylaTo
                 // ReadWriteTimeout limits each read of the response stream below.
                 req.Timeout = timeoutSeconds * 1000; //miliseconds
                 req.ReadWriteTimeout = timeoutSeconds * 1000; //miliseconds
-                HttpWebResponse response = req.GetResponse() as HttpWebResponse;
+                response = req.GetResponse() as HttpWebResponse;
                 Stream responseStream = response.GetResponseStream();
                 StringBuilder stringBuilder = new StringBuilder();
                 byte[] buffer = new byte[8192];
+                // One decoder for the whole stream keeps a character whose bytes fall across two
+                // reads whole.
+                Decoder decoder = Encoding.UTF8.GetDecoder();
+                char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
                 string tempString = null;
                 int count = 0;
                 do
@@ -33,13 +38,11 @@ namespace GarroTo.SimpleTapAddons.CylaTo
                     count = responseStream.Read(buffer, 0, buffer.Length);
                     if (count > 0)
                     {
-                        tempString = Encoding.UTF8.GetString(buffer, 0, count);
+                        tempString = new string(chars, 0, decoder.GetChars(buffer, 0, count, chars, 0));
                         stringBuilder.Append(tempString);
                     }
                 }
                 while (count > 0);
-                // Closing the response frees its connection for the next request.
-                response.Close();
                 doc = new XmlDocument();
                 doc.LoadXml(stringBuilder.ToString());
             }
@@ -48,6 +51,15 @@ namespace GarroTo.SimpleTapAddons.CylaTo
                 // Any failure ends here: a bad URL, a timeout, an HTTP error or malformed XML.
                 // Callers must check the result for null.
                 doc = null;
+            }
+            finally
+            {
+                // Closing the response, whether or not the read worked, frees its connection for
+                // the next request.
+                if (response != null)
+                {
+                    response.Close();
+                }
             }
             return doc;
         }

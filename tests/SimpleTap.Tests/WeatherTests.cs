@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using ForecastService;
 using GarroTo.SimpleTapAddons.CylaTo;
 using Microsoft.Win32;
@@ -67,6 +71,52 @@ namespace SimpleTap.Tests
         public void UnknownCityGivesNull()
         {
             Assert.Null(CylaTosDAL.getWeatherData("NOWHERE", "1", "0"));
+        }
+    }
+
+    /// <summary>The weather tile's download of a service answer, from a server on 127.0.0.1.</summary>
+    public class ForecastDownloadTests
+    {
+        /// <summary>
+        /// Answers one request with 200 and the text, its first splitAt bytes in one write and the
+        /// rest a moment later; returns the URL.
+        /// </summary>
+        private static string Serve(string text, int splitAt)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Thread thread = new Thread(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+                    while (!string.IsNullOrEmpty(reader.ReadLine()))
+                    {
+                    }
+                    byte[] body = Encoding.UTF8.GetBytes(text);
+                    byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/xml\r\nContent-Length: "
+                        + body.Length + "\r\nConnection: close\r\n\r\n");
+                    stream.Write(head, 0, head.Length);
+                    stream.Write(body, 0, splitAt);
+                    stream.Flush();
+                    Thread.Sleep(300);
+                    stream.Write(body, splitAt, body.Length - splitAt);
+                }
+                listener.Stop();
+            });
+            thread.IsBackground = true;
+            thread.Start();
+            return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+        }
+
+        [Fact]
+        public void CharacterSplitAcrossTwoReadsStaysWhole()
+        {
+            // "<city>Z" is 7 bytes, so the split falls between the two bytes of the u umlaut.
+            string url = Serve("<city>Z\u00fcrich</city>", 8);
+
+            Assert.Equal("Z\u00fcrich", webxmlDAL.GetXML(url).DocumentElement.InnerText);
         }
     }
 
