@@ -275,12 +275,13 @@ namespace CoverListViewTV
                 return;
 
             if (!showPlayButtons && state != PlayingStateType.Playing && state != PlayingStateType.Paused)
-                _MyDataCollection[index].PlayingState = PlayingStateType.Undefined;
+                state = PlayingStateType.Undefined;
             else
                 _MyDataCollection[index].PlayingState = state;
 
             // Leaves exactly one item with a playing state. The item at index gets the state
-            // passed in, and every other item is reset to Undefined, so the cell triggers show at
+            // passed in (Undefined when play buttons are hidden and it is neither playing nor
+            // paused), and every other item is reset to Undefined, so the cell triggers show at
             // most one play, playing or paused image.
             for (int i = 0; i < _MyDataCollection.Count; ++i)
             {
@@ -459,8 +460,8 @@ namespace CoverListViewTV
 
                 // Inserts before the last slot so the buy button column always stays last and the
                 // play column stays first, the layout that RemoveAllColumns and
-                // AddBuyButtonColumnToView rely on.
-                gridView.Columns.Insert(gridView.Columns.Count - 1, titleColumn);
+                // AddBuyButtonColumnToView rely on. A new, empty view takes it at index 0.
+                gridView.Columns.Insert(Math.Max(gridView.Columns.Count - 1, 0), titleColumn);
             }
 
         }
@@ -569,7 +570,7 @@ namespace CoverListViewTV
             for (int i = 0; i < listView.SelectedItems.Count; ++i)
             {
                 if (ItemLaunched != null)
-                    ItemLaunched(this, new MediaEventArgs { Item = (MediaData)listView.SelectedItem });
+                    ItemLaunched(this, new MediaEventArgs { Item = (MediaData)listView.SelectedItems[i] });
             }
         }
 
@@ -921,7 +922,9 @@ namespace CoverListViewTV
         /// </summary>
         private void listView_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // Hook up to handle mouse movements after the dragging
+            // Hook up to handle mouse movements after the dragging, once even when the last
+            // press was released outside the list
+            listView.PreviewMouseMove -= listView_PreviewMouseMove;
             listView.PreviewMouseMove += listView_PreviewMouseMove;
             mouseMoveHooked = true;
 
