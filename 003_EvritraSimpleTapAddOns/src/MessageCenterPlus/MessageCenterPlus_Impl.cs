@@ -334,7 +334,11 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus
             {
                 CLog.writeException(ex.Message, "GetAllMessages", ex, 0, null, null);
             }
-            objInnerGrid.Visibility = Visibility.Visible;
+            // The count badge exists only once the tile content has been built.
+            if (objInnerGrid != null)
+            {
+                objInnerGrid.Visibility = Visibility.Visible;
+            }
             m_MCPViewModel = null;
         }
 
@@ -342,6 +346,7 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus
         {
             tbnoOfMessages.Text = "";
             tbnoOfMessages.Text = NoofMessages.ToString(System.Globalization.CultureInfo.CurrentCulture);
+            txttooltip.Text = UnreadMessages.ToString(System.Globalization.CultureInfo.CurrentCulture) + " " + RetrieveCultureInfo("HoverNewMessages") + Environment.NewLine + NoofMessages.ToString(System.Globalization.CultureInfo.CurrentCulture) + " " + RetrieveCultureInfo("HoverTotalMessages");
         }
 
         public void FillMessageCounts()

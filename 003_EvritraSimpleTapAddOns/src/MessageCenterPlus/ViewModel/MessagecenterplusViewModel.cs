@@ -78,6 +78,7 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
         private string m_SelectedOption = "dismissdefault";
         private WindowsFormsHost m_MyContainer;
         private System.Windows.Threading.DispatcherOperation oop;
+        private static Dictionary<string, string> m_DismissMessageTranslation;
         private Visibility m_IsComboVisible;
         // Start the command from the application argument
         private string m_StartApplication = "–startapplication";
@@ -467,10 +468,13 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
         {
             get
             {
-
-                var dismissdictionary = new MessagecenterplusViewModel();
-                var dismissMessages = dismissdictionary.GetDismissMessages();
-                return dismissMessages;
+                // One view model, with its forms host and message control, serves every read.
+                if (m_DismissMessageTranslation == null)
+                {
+                    var dismissdictionary = new MessagecenterplusViewModel();
+                    m_DismissMessageTranslation = dismissdictionary.GetDismissMessages();
+                }
+                return m_DismissMessageTranslation;
             }
         }
 
@@ -488,10 +492,10 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
                             MessagecenterplusMessage messages = new MessagecenterplusMessage();
                             OriginalMessages = messages.GetMessages();
                             GetMessageCenterPlusMessages(OriginalMessages);
-
+                            // Called here rather than from the operation's Completed event, which
+                            // this thread could attach only after the operation had already run.
+                            oop_Completed(this, EventArgs.Empty);
                         }));
-
-                        oop.Completed += new EventHandler(oop_Completed);
                     };
                 Thread thread = new Thread(job);
                 thread.Start();
@@ -502,7 +506,7 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
             }
         }
         /// <summary>
-        /// Callback for the asynchronous dispatcher thread operation.
+        /// Runs on the UI thread at the end of the dispatcher operation, once the messages are in.
         /// </summary>
         /// <param name="sender">sender object</param>
         /// <param name="e">threading args</param>
