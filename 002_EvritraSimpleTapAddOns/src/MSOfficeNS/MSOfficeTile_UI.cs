@@ -210,7 +210,9 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS {
             switch (installType) {
                 case InstallTypes.STANDARD:
                 case InstallTypes.CLICK_TO_RUN:
-                    System.Drawing.Icon ico = System.Drawing.Icon.ExtractAssociatedIcon(iconPath);
+                    // A click-to-run program without an Icon value has an empty iconPath, which
+                    // ExtractAssociatedIcon refuses; it gets the generic application icon.
+                    System.Drawing.Icon ico = iconPath.Length > 0 ? System.Drawing.Icon.ExtractAssociatedIcon(iconPath) : (System.Drawing.Icon)System.Drawing.SystemIcons.Application.Clone();
                     if (ico != null) {
                         Bitmap bitMap = ico.ToBitmap();
                         if (bitMap != null) {
