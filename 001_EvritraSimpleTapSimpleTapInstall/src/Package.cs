@@ -267,7 +267,7 @@ namespace Evritra.SimpleTap.SimpleTapInstaller
 					
                     if (0 != arrFiles.Length)
                     {
-                        string strFile = (string)arrFiles.GetValue(0);
+                        string strFile = arrFiles[0];
 
                         if (false == String.IsNullOrEmpty(strFile))
                         {
