@@ -166,8 +166,7 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
             {
                 // Every read parses the colour and returns a new brush, so no two callers share a
                 // brush instance.
-                SolidColorBrush scb = new SolidColorBrush((Color)new ColorConverter().ConvertFromInvariantString(colorPallete));
-                return scb;
+                return new SolidColorBrush((Color)new ColorConverter().ConvertFromInvariantString(colorPallete));
             }
         }
 

@@ -49,7 +49,7 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
         /// This format turns a version into a key name with one decimal place, always in the
         /// invariant culture, so a major version of 15 becomes "15.0" and never "15,0".
         /// </summary>
-        private const string f1 = "F1";
+        private const string versionKeyFormat = "F1";
         private const string path = "Path";
         /// <summary>
         /// This text is passed to GetData as the fallback and compared with the result to tell a
@@ -228,7 +228,7 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
               List<double> valueList;
               double highestVersion = 0;
               bool returnVal = false;
-              string highestVersionString = string.Empty;
+              string highestVersionRoot = string.Empty;
               string validVersionString = string.Empty;
               InstallTypes installType = InstallTypes.NONE;
               foreach (string officePath in officePaths)
@@ -248,12 +248,11 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
 
                   if (valueList.Count > 0)
                   {
-                      foreach (double curVal in valueList)
+                      foreach (double curMajorVersion in valueList)
                       {
-                          double curMajorVersion = (double)curVal;
                           // Example: 15 under Software\Microsoft gives
                           // Software\Microsoft\Office\15.0\Common\InstallRoot\.
-                          string versionKeyPath = microsoftOfficeKeyPath + backslashChar + curMajorVersion.ToString(f1,CultureInfo.InvariantCulture)
+                          string versionKeyPath = microsoftOfficeKeyPath + backslashChar + curMajorVersion.ToString(versionKeyFormat,CultureInfo.InvariantCulture)
                               + installRootPath;
 
                           if (RegistryScanWrapper.OpenSubKey(RootKeys.HLM, versionKeyPath))
@@ -285,8 +284,8 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
                               // root wins.
                               if (curMajorVersion >= highestVersion)
                               {
-                                  highestVersionString = officePath;
-                                  validVersionString = curMajorVersion.ToString(f1, CultureInfo.InvariantCulture);
+                                  highestVersionRoot = officePath;
+                                  validVersionString = curMajorVersion.ToString(versionKeyFormat, CultureInfo.InvariantCulture);
                                   highestVersion = curMajorVersion;
                                   returnVal = true;
                                   m_installType = installType;
@@ -303,7 +302,7 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
               }
               // Written even when nothing qualified, in which case both fields are empty and the
               // method returns false.
-              m_microsoftRootKeyPath = highestVersionString;
+              m_microsoftRootKeyPath = highestVersionRoot;
               m_validVersion = validVersionString;
               return returnVal;
         }
@@ -327,7 +326,7 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
             // The Virtual install root and the CVH key must both exist. If either is missing, the
             // scan ends before any application is looked at and the list stays empty.
             actualKeyPath = keyPath + "\\" + verString + virtualDirectoryPath;
-            returnVal = (RegistryScanWrapper.OpenSubKey(RootKeys.HLM, actualKeyPath));
+            returnVal = RegistryScanWrapper.OpenSubKey(RootKeys.HLM, actualKeyPath);
             if (!returnVal)
             {
                 return false;
@@ -349,12 +348,12 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
             foreach (string curApp in m_appArray)
             {
                 actualKeyPath = keyPath + "\\" + verString + cvhDirectory;
-                string m_name = curApp;
-                string IconPath = string.Empty;
+                string name = curApp;
+                string iconPath = string.Empty;
 
 
-                // The default branch empties m_name, so a name without a Click2run key never adds
-                // an entry.
+                // The default branch empties name, so an application without a Click2run key
+                // never adds an entry.
                 switch (curApp)
                 {
                     case powerPoint:
@@ -379,17 +378,17 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
                         actualKeyPath = actualKeyPath + runPublisher;
                         break;
                     default:
-                        m_name = emptyString;
+                        name = emptyString;
                         break;
                 }
                 returnVal = RegistryScanWrapper.OpenSubKey(RootKeys.HLM, actualKeyPath);
                 // An application whose Click2run key does not open adds no entry, and the loop
                 // moves on.
-                if (returnVal && m_name.Length > 0)
+                if (returnVal && name.Length > 0)
                 {
                     // The value is named after the application itself, for example a value called
                     // Excel under Click2runExcel, and its text is the launch command.
-                    object data = RegistryScanWrapper.GetData(m_name, noValue);
+                    object data = RegistryScanWrapper.GetData(name, noValue);
                     launchPath = (string)data;
 
                     // Display names are collected only once, from the first application whose key
@@ -456,17 +455,17 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
                         // The path is built from the first listed SoftGrid version and the second
                         // quoted token of the command. For example, 4.5 and Key give
                         // SoftGrid\4.5\Client\Applications\Key, whose Icon value is read.
-                        string icoPath = m_microsoftRootKeyPath + "\\SoftGrid\\" + valueList[0].ToString(f1, CultureInfo.InvariantCulture) +
+                        string icoPath = m_microsoftRootKeyPath + "\\SoftGrid\\" + valueList[0].ToString(versionKeyFormat, CultureInfo.InvariantCulture) +
                             applicationsDirectoryPath + processedValues[1];
 
                         returnVal = RegistryScanWrapper.OpenSubKey(RootKeys.HLM, icoPath);
                         if (returnVal)
                         {
                             object dataIco = RegistryScanWrapper.GetData(icon, noValue);
-                            // Without an Icon value, IconPath stays empty.
+                            // Without an Icon value, iconPath stays empty.
                             if (!dataIco.Equals(noValue))
                             {
-                                IconPath = (string)dataIco;
+                                iconPath = (string)dataIco;
                             }
                         }
                     }
@@ -476,7 +475,7 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
                     regScan.LaunchPath = data.ToString();
                     regScan.Version = verString;
                     regScan.AppID = curApp;
-                    regScan.IconPath = IconPath;
+                    regScan.IconPath = iconPath;
                     regScan.DisplayName = GetDisplayName(rawDisplayNames, curApp, InstallTypes.CLICK_TO_RUN);
                     ScanInfoList.Add(regScan);
                 }
@@ -513,8 +512,8 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
             string label = string.Empty;
             string rootPath = m_installpath;
             string exeName = string.Empty;
-            string m_name = string.Empty;
-            string m_installpath2 = string.Empty;
+            string name = string.Empty;
+            string installPath = string.Empty;
 
             // The chosen version's InstallRoot must carry a Path. Without it, no application is
             // looked for.
@@ -526,9 +525,9 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
             }
 
             object data = RegistryScanWrapper.GetData(path, noValue);
-            m_installpath2 = (string)data;
+            installPath = (string)data;
 
-            if (m_installpath2.Equals(noValue))
+            if (installPath.Equals(noValue))
             {
                 RegistryScanWrapper.CloseSubKey();
                 return false;
@@ -582,17 +581,16 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
                     switch (rvk)
                     {
                         case RegistryValueKind.String:
-                            m_name = (string)data;
+                            name = (string)data;
                             break;
                         case RegistryValueKind.Binary:
                             {
                                 byte[] raw = (byte[])data;
-                                Encoding encoding = Encoding.Unicode;
                                 // Encoding.Unicode decodes UTF-16 little-endian, so a trailing
                                 // two-byte zero becomes a '\0' character. GetDisplayName later
                                 // replaces that character with a space.
-                                m_name = encoding.GetString(raw);
-                                m_name.TrimEnd(new char[0]);
+                                name = Encoding.Unicode.GetString(raw);
+                                name.TrimEnd(new char[0]);
                                 break;
                             }
                         case RegistryValueKind.ExpandString:
@@ -603,7 +601,7 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
                                 continue;
                             }
                     }
-                    rawDisplayNames.Add(m_name);
+                    rawDisplayNames.Add(name);
                 }
             }
             RegistryScanWrapper.CloseSubKey();
@@ -611,8 +609,7 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
             // Path in that key's InstallRoot is the folder that holds its executable.
             foreach (string curApp in m_appArray)
             {
-                string m_name2 = curApp;
-                switch (m_name2)
+                switch (curApp)
                 {
                     case word:
                         exeName = winwordExe;
@@ -742,8 +739,7 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS
                                     bool success = Int32.TryParse(displayString, out result);
                                     if (success)
                                     {
-                                        string resultString = GetExtDisplayName(appName) + " " + displayString;
-                                        return resultString;
+                                        return GetExtDisplayName(appName) + " " + displayString;
                                     }
                                 }
                             }

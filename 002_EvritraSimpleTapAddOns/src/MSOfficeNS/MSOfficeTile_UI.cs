@@ -243,9 +243,8 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS {
                 case InstallTypes.CLICK_TO_RUN:
                     string pattern = "\".*?\"";
                     Regex regPaths = new Regex(pattern);
-                    string text = path;
-                    processPath = regPaths.Matches(text).OfType<Match>().Select(m => m.Value.Trim('"')).DefaultIfEmpty(text).ToArray()[0];
-                    arguments = regPaths.Matches(text).OfType<Match>().Select(m => m.Value.Trim('"')).Skip(1).FirstOrDefault();
+                    processPath = regPaths.Matches(path).OfType<Match>().Select(m => m.Value.Trim('"')).DefaultIfEmpty(path).ToArray()[0];
+                    arguments = regPaths.Matches(path).OfType<Match>().Select(m => m.Value.Trim('"')).Skip(1).FirstOrDefault();
                     processLaunch.StartInfo.FileName = processPath; 
                     processLaunch.StartInfo.Arguments = arguments == null ? string.Empty : "\"" + arguments + "\"";
                     processLaunch.StartInfo.UseShellExecute = true;
@@ -304,7 +303,6 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS {
         /// whatever the outcome of the start.
         /// </summary>
         private void OnImageMouseDown(object sender, System.Windows.RoutedEventArgs e) {
-            MSOffice tile = new MSOffice();
             ClosingUIEventArgs uiArgs = new ClosingUIEventArgs();
             Image image = (Image)sender;
             string path = this.RetrieveLaunchPath(image.Name);
@@ -329,9 +327,9 @@ namespace Evritra.SimpleTapAddOns.MSOfficeNS {
             TextBlock text = (TextBlock)sender;
             // A default TextDecoration is an underline, used here as the hover marker; the leave
             // handler clears the collection again.
-            System.Windows.TextDecoration blah = new System.Windows.TextDecoration();
+            System.Windows.TextDecoration underline = new System.Windows.TextDecoration();
             System.Windows.TextDecorationCollection col = new System.Windows.TextDecorationCollection();
-            col.Add(blah);
+            col.Add(underline);
             text.TextDecorations = col;
         }
         
