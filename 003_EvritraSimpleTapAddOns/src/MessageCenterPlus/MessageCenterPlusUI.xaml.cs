@@ -6,7 +6,7 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus
     using Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel;
 
     /// <summary>
-    /// Interaction logic for MessageCenterPlus_UI.xaml
+    /// Interaction logic for MessageCenterPlusUI.xaml
     /// </summary>
     public partial class MessageCenterPlusUI : UserControl
     {

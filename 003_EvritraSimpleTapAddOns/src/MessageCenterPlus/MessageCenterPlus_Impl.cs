@@ -20,7 +20,6 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus
         /// <summary>Indicates whether the message center is installed or not.</summary>
         private bool IsMCPInstalled;
         private IAddOnHost m_host;
-        private ClosingUIEventHandler closingUIEvent;
         private MessagecenterplusViewModel m_MCPViewModel;
 
         private static StringDictionary TileInfoCollection;
@@ -39,33 +38,7 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus
 
         #endregion
 
-        public event ClosingUIEventHandler ClosingUI
-        {
-            add
-            {
-                ClosingUIEventHandler originalHandler = this.closingUIEvent;
-                ClosingUIEventHandler handler2;
-                do
-                {
-                    handler2 = originalHandler;
-                    ClosingUIEventHandler handler3 = (ClosingUIEventHandler)Delegate.Combine(handler2, value);
-                    originalHandler = System.Threading.Interlocked.CompareExchange<ClosingUIEventHandler>(ref this.closingUIEvent, handler3, handler2);
-                }
-                while (originalHandler != handler2);
-            }
-            remove
-            {
-                ClosingUIEventHandler originalHandler = this.closingUIEvent;
-                ClosingUIEventHandler handler2;
-                do
-                {
-                    handler2 = originalHandler;
-                    ClosingUIEventHandler handler3 = (ClosingUIEventHandler)Delegate.Remove(handler2, value);
-                    originalHandler = System.Threading.Interlocked.CompareExchange<ClosingUIEventHandler>(ref this.closingUIEvent, handler3, handler2);
-                }
-                while (originalHandler != handler2);
-            }
-        }
+        public event ClosingUIEventHandler ClosingUI;
 
         #region Initialization
 
@@ -81,7 +54,6 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus
         {
             try
             {
-                TileInfoCollection = new StringDictionary();
                 TileInfoCollection = stringTable;
                 m_host = host;
                 try
@@ -111,8 +83,6 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus
             }
             return true;
         }
-
-        private string value64 = string.Empty;
 
         /// <summary>The initialization tile image.</summary>
         public Grid InitializationTileImage()
@@ -372,9 +342,9 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus
         /// <param name="args">The args.</param>
         protected void OnClosingUI(ClosingUIEventArgs args)
         {
-            if (this.closingUIEvent != null)
+            if (this.ClosingUI != null)
             {
-                this.closingUIEvent(this, args);
+                this.ClosingUI(this, args);
             }
         }
 

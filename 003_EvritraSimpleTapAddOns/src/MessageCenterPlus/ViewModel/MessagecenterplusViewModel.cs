@@ -77,7 +77,7 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
         private Dictionary<string, string> ComboDismiss;
         private string m_SelectedOption = "dismissdefault";
         private WindowsFormsHost m_MyContainer;
-        private System.Windows.Threading.DispatcherOperation oop;
+        private System.Windows.Threading.DispatcherOperation fetchOperation;
         private static Dictionary<string, string> m_DismissMessageTranslation;
         private Visibility m_IsComboVisible;
         // Start the command from the application argument
@@ -216,7 +216,7 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
                     MsgCounter = MsgCounter + 1;
                     DisplayMessage = Messages[MsgCounter];
                     msgViewer.CurrentMessage =
-                       (CMessage)DisplayMessage; ;
+                       (CMessage)DisplayMessage;
 
                     if (((CMessage)DisplayMessage).HideDoNotShow)
                     {
@@ -291,8 +291,8 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
                             {
                                 MyContainer.Child = MyControl;
                             }
-                            MyContainer.Height = (double)MyControl.Height;
-                            MyContainer.Width = (double)MyControl.Width;
+                            MyContainer.Height = MyControl.Height;
+                            MyContainer.Width = MyControl.Width;
                             break;
                         }
 
@@ -327,8 +327,8 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
                 {
                     MyContainer.Child = MyControl;
                 }
-                MyContainer.Height = (double)MyControl.Height;
-                MyContainer.Width = (double)MyControl.Width;
+                MyContainer.Height = MyControl.Height;
+                MyContainer.Width = MyControl.Width;
             }
             catch (Exception ex)
             {
@@ -471,8 +471,8 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
                 // One view model, with its forms host and message control, serves every read.
                 if (m_DismissMessageTranslation == null)
                 {
-                    var dismissdictionary = new MessagecenterplusViewModel();
-                    m_DismissMessageTranslation = dismissdictionary.GetDismissMessages();
+                    var dismissViewModel = new MessagecenterplusViewModel();
+                    m_DismissMessageTranslation = dismissViewModel.GetDismissMessages();
                 }
                 return m_DismissMessageTranslation;
             }
@@ -487,14 +487,14 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
             {
                 System.Threading.ThreadStart job = () =>
                     {
-                        oop = System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, new System.Threading.ThreadStart(() =>
+                        fetchOperation = System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, new System.Threading.ThreadStart(() =>
                         {
                             MessagecenterplusMessage messages = new MessagecenterplusMessage();
                             OriginalMessages = messages.GetMessages();
                             GetMessageCenterPlusMessages(OriginalMessages);
                             // Called here rather than from the operation's Completed event, which
                             // this thread could attach only after the operation had already run.
-                            oop_Completed(this, EventArgs.Empty);
+                            fetchOperation_Completed(this, EventArgs.Empty);
                         }));
                     };
                 Thread thread = new Thread(job);
@@ -510,7 +510,7 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
         /// </summary>
         /// <param name="sender">sender object</param>
         /// <param name="e">threading args</param>
-        private void oop_Completed(object sender, EventArgs e)
+        private void fetchOperation_Completed(object sender, EventArgs e)
         {
             try
             {
@@ -518,8 +518,8 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
                 if (MyControl != null)
                 {
                     MyContainer.Child = MyControl;
-                    MyContainer.Height = (double)MyControl.Height;
-                    MyContainer.Width = (double)MyControl.Width;
+                    MyContainer.Height = MyControl.Height;
+                    MyContainer.Width = MyControl.Width;
                 }
                 //These are  actually indicating that, the engagement manager fetch the engaged messages
                 // then the messagecenterplus project loaded the viewer with the messages.
@@ -618,7 +618,7 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
                 {
                     if (MsgCounter >= MessageCount)
                         MsgCounter = 0;
-                    float f;
+                    float fontPoints;
                     DisplayMessage = Messages[MsgCounter];
                     msgViewer.CurrentMessage =
                         (CMessage)DisplayMessage;
@@ -630,7 +630,7 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
                     double resolutionScreen = SystemParameters.PrimaryScreenWidth;
                     if (resolutionScreen > 1400)
                     {
-                        f = 11;
+                        fontPoints = 11;
                         msgViewer.Size = new System.Drawing.Size(510, 355);
                         GridHeight = 505;
                         GridWidth = 530;
@@ -639,14 +639,14 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
                     }                                        
                     else
                     {
-                        f = 9;
+                        fontPoints = 9;
                         msgViewer.Size = new System.Drawing.Size(383, 272);
                         GridHeight = 420;
                         GridWidth = 403;
                         GridVisibility = Visibility.Visible;
                         MainGridVisible = Visibility.Visible;
                     }
-                    msgViewer.Font = new System.Drawing.Font("Verdana", (f * 4f / 3f), System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(0)));
+                    msgViewer.Font = new System.Drawing.Font("Verdana", (fontPoints * 4f / 3f), System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(0)));
                     MyControl = msgViewer;
                    
                 }
@@ -853,8 +853,8 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
             {
                 foreach (string s in split)
                 {
-                    string[] Split = s.Split(':');
-                    ComboDismiss.Add(Split[0].Trim(), Split[1].Trim());
+                    string[] pair = s.Split(':');
+                    ComboDismiss.Add(pair[0].Trim(), pair[1].Trim());
                 }
             }
             catch (Exception ex)
@@ -971,15 +971,15 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus.ViewModel
         /// </summary>
         public void LaunchSettings(string parameter)
         {
-            bool IsStarted = false;
+            bool isStarted = false;
 
             Process process = new Process();
             process.StartInfo.UseShellExecute = true; //runas no longer works when set to false
 
             process.StartInfo.FileName = MCPLaunchPath;
             process.StartInfo.Arguments = m_StartApplication + " " + parameter;
-            IsStarted = process.Start();
-            if (IsStarted)
+            isStarted = process.Start();
+            if (isStarted)
             {
                 process.Close();
                 process.Dispose();
