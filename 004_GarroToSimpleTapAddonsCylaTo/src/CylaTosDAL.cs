@@ -96,7 +96,6 @@ namespace GarroTo.SimpleTapAddons.CylaTo
         public static void ParseForcast ( XmlDocument xmlDoc, ForecastDayEntity[] fdAr )
         {
             CultureInfo en = new CultureInfo ( "en-us" );
-            CultureInfo curCulture = GlobalizationUtils.wxCulture;
 
             int i = 0;
             foreach ( XmlNode day in xmlDoc.GetElementsByTagName ( "day" ) )
@@ -132,7 +131,6 @@ namespace GarroTo.SimpleTapAddons.CylaTo
         public static void ParseCurcon ( XmlDocument xmlDoc, CurConEntity cc )
         {
             CultureInfo en = new CultureInfo ( "en-us" );
-            CultureInfo curCulture = GlobalizationUtils.wxCulture;
 
             try
             {

@@ -75,8 +75,7 @@ public class DesktopUI : IPluggableTile
         m_window.mainWindow = this;
         if (tileTimer != null)
         {
-            string uriStr = "/CylaTo;component/icons/logo.png";
-            Uri iconUri = new Uri(uriStr, UriKind.Relative);
+            Uri iconUri = new Uri("/CylaTo;component/icons/logo.png", UriKind.Relative);
             try
             {
                 m_tileContent.Logo.Source = new BitmapImage(iconUri);
@@ -405,10 +404,10 @@ public class DesktopUI : IPluggableTile
 
     void Window_Closed(object sender, EventArgs e)
     { 
-        ClosingUIEventArgs host = new ClosingUIEventArgs();
-        host.CloseMainWindow = false; //the tile shouldn't close the app.
+        ClosingUIEventArgs args = new ClosingUIEventArgs();
+        args.CloseMainWindow = false; //the tile shouldn't close the app.
 
-        OnClosingUI(host);
+        OnClosingUI(args);
     }
 
     public void OnClosingUI(ClosingUIEventArgs args)

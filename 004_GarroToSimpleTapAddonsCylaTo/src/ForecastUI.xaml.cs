@@ -75,7 +75,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
         private bool hasChanged;
         private bool cityChanged;
 
-        private bool gogo = true;       // For containing 'selection changed' events in the settings page
+        private bool handleCitySelection = true;       // For containing 'selection changed' events in the settings page
 
         /// <summary>
         /// Ctor: pass in the weatherdata entity from main weather provider
@@ -86,7 +86,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
             errorCount = 0;
             GetCities();
 
-            wxData = new WeatherDataEntity[5];
+            wxData = new WeatherDataEntity[RegistryAccess.MaxLocs];
             for (int wdIndex = 0; wdIndex < wxData.Length; wdIndex++)
             {
                 wxData[wdIndex] = null;
@@ -254,8 +254,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
         {
             // Get format information for the local language so we can properly convert the 
             // weather values we receive into the local language.
-            CultureInfo weatherCulture = new CultureInfo("en-us");
-            weatherCulture = GlobalizationUtils.wxCulture;
+            CultureInfo weatherCulture = GlobalizationUtils.wxCulture;
             TextInfo textInfo = weatherCulture.TextInfo;
 
             if (wdUI != null)
@@ -695,11 +694,9 @@ namespace GarroTo.SimpleTapAddons.CylaTo
             locCount = 0;
             foreach (LocationEntity loc in locList)
             {
+                if (!string.IsNullOrEmpty(loc.city))
                 {
-                    if (!string.IsNullOrEmpty(loc.city))
-                    {
-                        locCount++;
-                    }
+                    locCount++;
                 }
             }
         }
@@ -874,7 +871,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
                     default: break;
                 }
             }
-            if (cityCount < 5)
+            if (cityCount < RegistryAccess.MaxLocs)
             {
                 btnAddLocation.Visibility = Visibility.Visible;
             }
@@ -1099,7 +1096,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
                 }
 
                 LocationEntity le = new LocationEntity();
-                for (int i = wrtLoc; i < 5; i++)
+                for (int i = wrtLoc; i < RegistryAccess.MaxLocs; i++)
                 {
                     RegistryAccess.WriteLocation(i, le);
                 }
@@ -1215,13 +1212,13 @@ namespace GarroTo.SimpleTapAddons.CylaTo
                 cbCityList.Visibility = Visibility.Visible;
                 if (cbCityList.Items.Count > 1)
                 {
-                    gogo = false;
+                    handleCitySelection = false;
                     cbCityList.SelectedIndex = 0;
-                    gogo = true;
+                    handleCitySelection = true;
                 }
                 else
                 {
-                    gogo = true;
+                    handleCitySelection = true;
                     cbCityList.SelectedIndex = 0;
                 }
                 lblCitySearch.Content = GlobalizationUtils.GetString("EnterCity");
@@ -1249,7 +1246,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
 
         private void cbCityList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (gogo && cbCityList.Items.Count > 0 && cbCityList.SelectedIndex > -1)
+            if (handleCitySelection && cbCityList.Items.Count > 0 && cbCityList.SelectedIndex > -1)
             {
                 string rsltAdd = RegistryAccess.InsertLocation((LocationEntity)cbCityList.Items[cbCityList.SelectedIndex]);
                 if (rsltAdd == "")
@@ -1267,8 +1264,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
         /// <param name="e"></param>
         private void cbEnglisOnly_Checked(object sender, RoutedEventArgs e)
         {
-            bool? checkBox = cbEnglisOnly.IsChecked;
-            englishOnly = (checkBox == true) ? true : false;
+            englishOnly = cbEnglisOnly.IsChecked == true;
         }
 
         /// <summary>
@@ -1307,7 +1303,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
         /// <param name="e"></param>
         private void cbCityList_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            if (gogo && cbCityList.Items.Count > 0 && cbCityList.SelectedIndex > -1)
+            if (handleCitySelection && cbCityList.Items.Count > 0 && cbCityList.SelectedIndex > -1)
             {
                 string rsltAdd = RegistryAccess.InsertLocation((LocationEntity)cbCityList.Items[cbCityList.SelectedIndex]);
                 if (rsltAdd == "")

@@ -26,7 +26,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
         /// </summary>
         public static void SetLang(int langId = 1, string code = "en-us")
         {
-            string key = string.Format(@"{0}", _RegistryPrefix.ToString());
+            string key = _RegistryPrefix;
             RegistryKey baseKey = Registry.CurrentUser;
             baseKey = baseKey.CreateSubKey(key);
             baseKey.SetValue("langid", langId.ToString());
@@ -41,7 +41,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
 
             LanguagesEntity le = new LanguagesEntity();
 
-            string key = string.Format(@"{0}", _RegistryPrefix.ToString());
+            string key = _RegistryPrefix;
             RegistryKey baseKey = Registry.CurrentUser;
 
             le.langId = 1;
@@ -76,7 +76,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
 
         public static void SetIsMetric(bool isMetric)
         {
-            string key = string.Format(@"{0}", _RegistryPrefix.ToString());
+            string key = _RegistryPrefix;
             RegistryKey baseKey = Registry.CurrentUser;
             baseKey = baseKey.CreateSubKey(key);
             if (isMetric)
@@ -91,7 +91,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
 
         public static bool GetIsMetric()
         {
-            string key = string.Format(@"{0}", _RegistryPrefix.ToString());
+            string key = _RegistryPrefix;
             RegistryKey baseKey = Registry.CurrentUser;
             baseKey = baseKey.CreateSubKey(key);
             // Stored as the text "true" or "false", and a missing value reads as "false". Text
@@ -112,7 +112,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
 
         public static void SetActiveLocationIndex(int id)
         {
-            string key = string.Format(@"{0}", _RegistryPrefix.ToString());
+            string key = _RegistryPrefix;
             RegistryKey baseKey = Registry.CurrentUser;
 
             // Clamps the index into the slot range, so 7 is stored as 4 and -2 as 0.
@@ -131,31 +131,31 @@ namespace GarroTo.SimpleTapAddons.CylaTo
 
         public static int GetActiveLocationIndex()
         {
-            string key = string.Format(@"{0}", _RegistryPrefix.ToString());
+            string key = _RegistryPrefix;
             RegistryKey baseKey = Registry.CurrentUser;
 
             baseKey = baseKey.CreateSubKey(key);
             // The stored value is returned without clamping. A missing value or text that does not
             // parse gives 0.
             string result = baseKey.GetValue("activeCity", "0").ToString();
-            int bresult = 0;
+            int activeIndex = 0;
             try
             {
-                bresult = Convert.ToInt32(result);
+                activeIndex = Convert.ToInt32(result);
 
             }
             catch
             {
-                bresult = 0;
+                activeIndex = 0;
             }
-            return bresult;
+            return activeIndex;
         }
 
 
         public static void WriteLocation(int locationId, LocationEntity regLoc)
         {
             // Slot subkeys carry a two-digit index, so slot 3 is "location03".
-            string key = string.Format(@"{0}\location{1}", _RegistryPrefix.ToString(), locationId.ToString().PadLeft(2, '0'));
+            string key = string.Format(@"{0}\location{1}", _RegistryPrefix, locationId.ToString().PadLeft(2, '0'));
             RegistryKey baseKey = Registry.CurrentUser;
             baseKey = baseKey.CreateSubKey(key);
             // If any field is null, SetValue throws and the catch writes empty strings to all five
@@ -187,9 +187,8 @@ namespace GarroTo.SimpleTapAddons.CylaTo
         /// </summary>
         public static LocationEntity GetActiveCity()
         {
-            LocationEntity loc = new LocationEntity();
             int locId = GetActiveLocationIndex();
-            loc = ReadLocation(locId);
+            LocationEntity loc = ReadLocation(locId);
             //do a litte error Checking here for defaults
             if (loc.city == "")
             {
@@ -212,7 +211,7 @@ namespace GarroTo.SimpleTapAddons.CylaTo
         public static LocationEntity ReadLocation(int locationId)
         {
             LocationEntity rl = new LocationEntity();
-            string key = string.Format(@"{0}\location{1}", _RegistryPrefix.ToString(), locationId.ToString().PadLeft(2, '0'));
+            string key = string.Format(@"{0}\location{1}", _RegistryPrefix, locationId.ToString().PadLeft(2, '0'));
             RegistryKey baseKey = Registry.CurrentUser;
             baseKey = baseKey.CreateSubKey(key);
             rl.city = baseKey.GetValue("city", "").ToString();
@@ -237,10 +236,9 @@ namespace GarroTo.SimpleTapAddons.CylaTo
         {
             List<LocationEntity> rv = new List<LocationEntity>();
 
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < MaxLocs; i++)
             {
-                LocationEntity rl = new LocationEntity();
-                rl = ReadLocation(i);
+                LocationEntity rl = ReadLocation(i);
                 rv.Add(rl);
             }
             return rv;

@@ -31,15 +31,13 @@ namespace GarroTo.SimpleTapAddons.CylaTo
                 // reads whole.
                 Decoder decoder = Encoding.UTF8.GetDecoder();
                 char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
-                string tempString = null;
                 int count = 0;
                 do
                 {
                     count = responseStream.Read(buffer, 0, buffer.Length);
                     if (count > 0)
                     {
-                        tempString = new string(chars, 0, decoder.GetChars(buffer, 0, count, chars, 0));
-                        stringBuilder.Append(tempString);
+                        stringBuilder.Append(chars, 0, decoder.GetChars(buffer, 0, count, chars, 0));
                     }
                 }
                 while (count > 0);
