@@ -31,7 +31,7 @@ namespace CoverListViewTV
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        protected void OnPropertyChanged(string propertyName)
+        private void OnPropertyChanged(string propertyName)
         {
             try
             {
@@ -821,7 +821,6 @@ namespace CoverListViewTV
 
         private void listView_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
-            Type t = sender.GetType();
             ListViewItem elem = (ListViewItem)sender;
 
             if (elem.Content != null)
@@ -964,7 +963,7 @@ namespace CoverListViewTV
         {
             // maxListView is null in the normal layout. Restoring only acts after HideListView
             // (false) or MaximizeListView (true) and then animates back to the 40* row height.
-            if (maxListView.HasValue && maxListView.HasValue)
+            if (maxListView.HasValue)
             {
                 if (maxListView.Value) 
                     listviewAnimation.From = new GridLength(gridCoverList.ActualHeight); 

@@ -46,7 +46,7 @@ namespace CoverListViewTV
             { }
             catch (System.Security.SecurityException)
             { }
-            return (subKey != null) ? true : false;
+            return subKey != null;
         }
 
         public static bool CreateSubKey(RootKeys root, string subkeypath)
