@@ -59,7 +59,7 @@ namespace Evritra.SimpleTapAddOns.MessageCenterPlus
                 try
                 {
                     IsMCPInstalled = MessagecenterplusViewModel.IsMessageCenterPlusInstalled();
-                    if (IsMCPInstalled == true)
+                    if (IsMCPInstalled)
                     {
                         Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Send, (System.Threading.ThreadStart)delegate
                         {
