@@ -26,9 +26,8 @@ namespace GarroTo.SimpleTapAddons.CylaTo
         /// </summary>
         public static void SetLang(int langId = 1, string code = "en-us")
         {
-            string key = _RegistryPrefix;
             RegistryKey baseKey = Registry.CurrentUser;
-            baseKey = baseKey.CreateSubKey(key);
+            baseKey = baseKey.CreateSubKey(_RegistryPrefix);
             baseKey.SetValue("langid", langId.ToString());
             baseKey.SetValue("langCode", code);
         }
@@ -41,12 +40,11 @@ namespace GarroTo.SimpleTapAddons.CylaTo
 
             LanguagesEntity le = new LanguagesEntity();
 
-            string key = _RegistryPrefix;
             RegistryKey baseKey = Registry.CurrentUser;
 
             le.langId = 1;
 
-            baseKey = baseKey.CreateSubKey(key);
+            baseKey = baseKey.CreateSubKey(_RegistryPrefix);
             try
             {
                 // A missing value makes GetValue return null, so ToString throws and the catch
@@ -76,9 +74,8 @@ namespace GarroTo.SimpleTapAddons.CylaTo
 
         public static void SetIsMetric(bool isMetric)
         {
-            string key = _RegistryPrefix;
             RegistryKey baseKey = Registry.CurrentUser;
-            baseKey = baseKey.CreateSubKey(key);
+            baseKey = baseKey.CreateSubKey(_RegistryPrefix);
             if (isMetric)
             {
                 baseKey.SetValue("metric", "true");
@@ -91,9 +88,8 @@ namespace GarroTo.SimpleTapAddons.CylaTo
 
         public static bool GetIsMetric()
         {
-            string key = _RegistryPrefix;
             RegistryKey baseKey = Registry.CurrentUser;
-            baseKey = baseKey.CreateSubKey(key);
+            baseKey = baseKey.CreateSubKey(_RegistryPrefix);
             // Stored as the text "true" or "false", and a missing value reads as "false". Text
             // that Convert.ToBoolean rejects also gives false.
             string result = baseKey.GetValue("metric", "false").ToString();
@@ -112,7 +108,6 @@ namespace GarroTo.SimpleTapAddons.CylaTo
 
         public static void SetActiveLocationIndex(int id)
         {
-            string key = _RegistryPrefix;
             RegistryKey baseKey = Registry.CurrentUser;
 
             // Clamps the index into the slot range, so 7 is stored as 4 and -2 as 0.
@@ -125,16 +120,15 @@ namespace GarroTo.SimpleTapAddons.CylaTo
                 id = 0;
             }
 
-            baseKey = baseKey.CreateSubKey(key);
+            baseKey = baseKey.CreateSubKey(_RegistryPrefix);
             baseKey.SetValue("activeCity", id.ToString());
         }
 
         public static int GetActiveLocationIndex()
         {
-            string key = _RegistryPrefix;
             RegistryKey baseKey = Registry.CurrentUser;
 
-            baseKey = baseKey.CreateSubKey(key);
+            baseKey = baseKey.CreateSubKey(_RegistryPrefix);
             // The stored value is returned without clamping. A missing value or text that does not
             // parse gives 0.
             string result = baseKey.GetValue("activeCity", "0").ToString();
